@@ -1,0 +1,28 @@
+using UnityEngine;
+
+public class TargetObject : MonoBehaviour
+{
+    
+    public Vector3 defaultPosition;
+    public GameManager_fixedobstaclesAI gameManager;
+
+    private void Awake()
+    {
+        defaultPosition = transform.localPosition;
+    }
+
+    /// <summary>
+    /// Any body tagged Agent touching this target ends the trial, reported by this object's name.
+    /// </summary>
+    private void OnCollisionEnter(Collision collision)
+    {
+        if (collision.gameObject.tag == "Agent")
+        {
+            
+            gameManager.GameOver(gameObject.name);
+            
+
+        }
+    }
+
+}
