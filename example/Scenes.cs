@@ -59,6 +59,7 @@ public static class Scenes
         manager.Target = arena.Target.transform;
         manager.Obstacles = arena.Obstacles;
         manager.Player = arena.Player;
+        arena.Goal.gameManager = manager;
         arena.Player.AddComponent<PlayerController>();
         if (model)
         {
@@ -108,6 +109,7 @@ public static class Scenes
         manager.intructionsText = Ui<TextMeshProUGUI>("Instructions", new GameObject("Canvas"));
         manager.isTraining = true;
         manager.isVisual = visual;
+        arena.Goal.gameManager = manager;
         if (visual)
         {
             var agent = arena.Player.AddComponent<PlayerAgentVisual>();
@@ -131,7 +133,7 @@ public static class Scenes
         var target = new GameObject("Target" + number);
         target.AddComponent<Collider>();
         target.transform.localPosition = new Vector3(x, 1f, z);
-        target.AddComponent<TargetObject>();
+        target.AddComponent<TargetObject>().gameManager = manager;
         target.SetActive(false);
         return target;
     }

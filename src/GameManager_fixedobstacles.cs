@@ -96,7 +96,7 @@ public class GameManager_fixedobstacles : MonoBehaviour
 		Player.GetComponent<PlayerController>().enabled = false;
 		
 		//set up num sequence
-		obsnos = Enumerable.Range(0, 19).OrderBy(g => Guid.NewGuid()).Take(3).ToArray();
+		obsnos = Enumerable.Range(0, 20).OrderBy(g => Guid.NewGuid()).Take(3).ToArray();
 		
 	}
 	
@@ -242,10 +242,7 @@ public class GameManager_fixedobstacles : MonoBehaviour
 	IEnumerator RunGameOverSequnce(bool win)
 	{
 		yield return new WaitForSeconds(.25f);
-		if (recordDataOn)
-        {
             GetComponent<DataRecorder>().StopDataRecording();
-        }
 		
 		recordDataOn = false;
 		
@@ -304,6 +301,7 @@ public class GameManager_fixedobstacles : MonoBehaviour
 			
 			endScreenUI.SetActive(true);
 			recordDataOn = false;
+			StartCoroutine(quitgame());
 			
 			
 		}

@@ -197,10 +197,7 @@ public class GameManager_fixedobstaclesAI : MonoBehaviour
         // closed.
         yield return new WaitForSeconds(0.25f);
 
-        if (recordDataOn)
-        {
-            GetComponent<DataRecorder>().StopDataRecording();
-        }
+        GetComponent<DataRecorder>().StopDataRecording();
 
         recordDataOn = false;
 
@@ -237,6 +234,7 @@ public class GameManager_fixedobstaclesAI : MonoBehaviour
         {
             ((Behaviour)Player.GetComponent<PlayerAgent>()).enabled = false;
             recordDataOn = false;
+            StartCoroutine(quitgame());
         }
 
 

@@ -53,8 +53,7 @@ public class PlayerController_WarrenModel : MonoBehaviour
         Vector3 obsdifference = Vector3.zero;
         float ADx;
 
-        // The loop bound skips the last child, so that obstacle adds no repulsion.
-        for (int i=0; i<trObstacles.Length - 1; i++)
+        for (int i=0; i<trObstacles.Length; i++)
         {
             obsdifference = trObstacles[i].position - tr.position; 
             obstacleAngle= 0.017453292f * Vector3.SignedAngle(obsdifference, transform.forward, Vector3.up);

@@ -4,7 +4,7 @@ public class TargetObject : MonoBehaviour
 {
     
     public Vector3 defaultPosition;
-    public GameManager_fixedobstaclesAI gameManager;
+    public MonoBehaviour gameManager;
 
     private void Awake()
     {
@@ -19,7 +19,7 @@ public class TargetObject : MonoBehaviour
         if (collision.gameObject.tag == "Agent")
         {
             
-            gameManager.GameOver(gameObject.name);
+            gameManager.SendMessage("GameOver", gameObject.name);
             
 
         }
