@@ -51,15 +51,13 @@ static class Program
         return at >= 0 && at + 1 < args.Length ? int.Parse(args[at + 1]) : fallback;
     }
 
-    /// <summary>
-    /// In the trainer's place, "lesson" rises by one for each ended episode until the given lesson; each
-    /// new episode's placement is printed.
-    /// </summary>
+    /// <summary>Trains with the curriculum raised to the given lesson, printing each new episode's placement.</summary>
     static bool Train(bool visual, int lesson, int seconds)
     {
         var manager = Scenes.Training(visual);
         var agent = manager.Player.GetComponent<Agent>();
         var keys = Scenes.AgentKeys(manager.playerAgent, manager.Target);
+        var curriculum = Scenes.Curriculum(agent, lesson);
         int episodes = 0;
         return Engine.Run(seconds, () =>
         {
@@ -69,7 +67,7 @@ static class Program
             Console.WriteLine("Episode " + (episodes + 1) + " begins at lesson "
                 + Academy.Instance.EnvironmentParameters.GetWithDefault("lesson", 0f) + ": player at " + manager.playerAgent.localPosition
                 + ", goal at " + manager.Target.localPosition);
-            Academy.Instance.EnvironmentParameters.Set("lesson", Math.Min(lesson, episodes));
+            curriculum();
         });
     }
 }

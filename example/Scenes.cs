@@ -1,6 +1,7 @@
 // The scenes, built as objects with the fields that each scene's inspector sets, and the user's part.
 using System;
 using TMPro;
+using Unity.MLAgents;
 using Unity.MLAgents.Actuators;
 using Unity.MLAgents.Policies;
 using UnityEngine;
@@ -113,6 +114,7 @@ public static class Scenes
         if (visual)
         {
             var agent = arena.Player.AddComponent<PlayerAgentVisual>();
+            agent.gameManager = manager;
             agent.targetObject = arena.Target;
             agent.newtarget1 = ExtraTarget(1, -10f, 10f, manager);
             agent.newtarget2 = ExtraTarget(2, 10f, 10f, manager);
@@ -122,6 +124,7 @@ public static class Scenes
         else
         {
             var agent = arena.Player.AddComponent<PlayerAgent>();
+            agent.gameManager = manager;
             agent.targetObject = arena.Target;
         }
         arena.BehaviorParameters();
@@ -194,4 +197,8 @@ public static class Scenes
         Engine.SetAxis("Horizontal", ahead ? 0f : 1f);
         Engine.SetAxis("Vertical", ahead ? 1f : 0f);
     };
+
+    /// <summary>In the trainer's place: "lesson" rises by one for each ended episode until the given lesson.</summary>
+    public static Action Curriculum(Agent agent, int lesson) =>
+        () => Academy.Instance.EnvironmentParameters.Set("lesson", Math.Min(lesson, agent.CompletedEpisodes));
 }

@@ -50,10 +50,10 @@ public class GameManager : MonoBehaviour
     {
         time += Time.deltaTime;
 		
-		// Once the timer passes 30 seconds a lost episode is started every frame until the reset
-		// inside the coroutine zeroes the timer, roughly 0.25 s later.
+		// Once the timer passes 30 seconds it restarts and one lost episode is started.
 		if (time >30f)
 		{
+			time = 0f;
 			StartCoroutine(RunGameOverSequnce(false));
 			
 		}

@@ -12,7 +12,7 @@ public class PlayerAgent : Agent
 {
     private Transform tr;
     private Rigidbody rbody;
-    public GameManager_fixedobstaclesAI gameManager;
+    public GameManager gameManager;
     public GameObject targetObject;
     private float movementSpeed = 10f;
     private float rotationSpeed = 50f;
@@ -68,6 +68,9 @@ public class PlayerAgent : Agent
 
 
         float distanceToTarget = pos.magnitude;
+        sensor.AddObservation(steeringAngle);
+        sensor.AddObservation(distanceToTarget);
+        dist = distanceToTarget;
 
     }
 

@@ -12,7 +12,7 @@ public class PlayerAgentVisual : Agent
 {
     private Transform tr;
     private Rigidbody rbody;
-    public GameManager_fixedobstaclesAI gameManager;
+    public GameManager gameManager;
     public GameObject targetObject;
     private float movementSpeed = 10f;
     private float rotationSpeed = 50f;
