@@ -32,6 +32,7 @@ public class GameManager : MonoBehaviour
 	
 	
 	float time;
+	bool isGameOver = false;
 	
 	public bool islesson2 = false;
 	
@@ -51,7 +52,7 @@ public class GameManager : MonoBehaviour
         time += Time.deltaTime;
 		
 		// Once the timer passes 30 seconds it restarts and one lost episode is started.
-		if (time >30f)
+		if (time >30f & !isGameOver)
 		{
 			time = 0f;
 			StartCoroutine(RunGameOverSequnce(false));
@@ -63,6 +64,7 @@ public class GameManager : MonoBehaviour
 	
 	public void GameOver(string targetName)
 	{
+		if (isGameOver) return;
 		if (targetName == Target.gameObject.name)
 		{
 			StartCoroutine(RunGameOverSequnce(true));
@@ -80,6 +82,8 @@ public class GameManager : MonoBehaviour
 	
 	IEnumerator RunGameOverSequnce(bool win)
 	{
+		// Until the reset below, a further contact or the timeout starts no second sequence.
+		isGameOver = true;
 		intructionsText.text = "";
 		// The wait gives the cleared text a short pause before the result is shown; during it, the
 		// reset has not yet happened.
@@ -130,6 +134,7 @@ public class GameManager : MonoBehaviour
 		}
 		intructionsText.text = "";
 		ResetGame();
+		isGameOver = false;
 
 		
 	}

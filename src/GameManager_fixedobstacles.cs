@@ -52,6 +52,7 @@ public class GameManager_fixedobstacles : MonoBehaviour
 	
 	
 	float time;
+	bool isGameOver = false;
 	
 	public bool islesson2 = false;
 	
@@ -171,7 +172,7 @@ public class GameManager_fixedobstacles : MonoBehaviour
 		
 		// recordDataOn is cleared first so the timeout fires only once per trial instead of every
 		// frame until the coroutine runs.
-		if (time >30f & recordDataOn)
+		if (time >30f & recordDataOn & !isGameOver)
 		{
 			recordDataOn = false;
 			StartCoroutine(RunGameOverSequnce(false));
@@ -190,6 +191,7 @@ public class GameManager_fixedobstacles : MonoBehaviour
 	
 	public void GameOver(string targetName)
 	{
+		if (isGameOver) return;
 		targethit = targetName;
 		if (targetName == Target.gameObject.name)
 		{
@@ -241,6 +243,8 @@ public class GameManager_fixedobstacles : MonoBehaviour
 	
 	IEnumerator RunGameOverSequnce(bool win)
 	{
+		// Until the reset below, a further contact or the timeout starts no second sequence.
+		isGameOver = true;
 		yield return new WaitForSeconds(.25f);
             GetComponent<DataRecorder>().StopDataRecording();
 		
@@ -262,6 +266,7 @@ public class GameManager_fixedobstacles : MonoBehaviour
 		else{
 			ResetGame();
 		}
+		isGameOver = false;
 
 		
 	}

@@ -22,6 +22,7 @@ public class GameManager_fixedobstaclesAI : MonoBehaviour
     public bool isTraining;
     public bool isVisual;
     private float time = 0f;
+    private bool isGameOver = false;
     /// <summary>
     /// One row per trial: column 0 is the start (1-2), column 1 the goal (1-3), column 2 the layout
     /// slot (1-3), filled by initiazeTrial.
@@ -130,7 +131,7 @@ public class GameManager_fixedobstaclesAI : MonoBehaviour
 
         // A trial that runs past 30 seconds counts as a miss; clearing recordDataOn first stops a
         // second coroutine being started on the next frame.
-        if (time > 30f & recordDataOn)
+        if (time > 30f & recordDataOn & !isGameOver)
         {
             recordDataOn = false;
             StartCoroutine(RunGameOverSequnce(false));
@@ -143,6 +144,7 @@ public class GameManager_fixedobstaclesAI : MonoBehaviour
     /// </summary>
     public void GameOver(string targetName)
     {
+        if (isGameOver) return;
         targethit = targetName;
         if (targetName == Target.gameObject.name)
         {
@@ -193,6 +195,8 @@ public class GameManager_fixedobstaclesAI : MonoBehaviour
 
     IEnumerator RunGameOverSequnce(bool win)
     {
+        // Until the reset below, a further contact or the timeout starts no second sequence.
+        isGameOver = true;
         // Short delay so the final frames of the approach are still written before the file is
         // closed.
         yield return new WaitForSeconds(0.25f);
@@ -208,6 +212,7 @@ public class GameManager_fixedobstaclesAI : MonoBehaviour
             trialCount -= 1;
         }
         ResetGame();
+        isGameOver = false;
     }
 
 

@@ -30,8 +30,8 @@ public class PlayerAgent : Agent
     }
 
     /// <summary>
-    /// Curriculum hooks: at lesson 1 it only advances its flags once; at lesson 2 it sets the
-    /// manager's islesson2 flag once.
+    /// Curriculum hooks: at lesson 1 or above it first only advances its flags once; at lesson 2 it
+    /// then sets the manager's islesson2 flag once.
     /// </summary>
     public override void OnEpisodeBegin()
     {
@@ -40,7 +40,7 @@ public class PlayerAgent : Agent
 
 
         // The flags make each lesson change act only on the first episode that sees it.
-        if (Lesson == 1 & flag1)
+        if (Lesson >= 1 & flag1)
         {
             flag1 = false;
             flag2 = true;

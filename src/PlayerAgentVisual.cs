@@ -49,9 +49,9 @@ public class PlayerAgentVisual : Agent
         float Lesson = lesson.GetWithDefault("lesson", 0f);
 
 
-        // On the first lesson 1 episode the four extra targets are shown, and that episode skips
-        // the lesson 2 check.
-        if (Lesson == 1 & flag1)
+        // On the first episode at lesson 1 or above the four extra targets are shown, and that
+        // episode skips the lesson 2 check.
+        if (Lesson >= 1 & flag1)
         {
             newtarget1.SetActive(true);
             newtarget2.SetActive(true);

@@ -77,6 +77,25 @@ public class AgentTests : SceneTest
         Assert.Equal(16f, manager.Target.localPosition.x);
     }
 
+    [Fact]
+    public void AGoalReachedJustBeforeTheTimeLimitEndsOneEpisodeWithItsWin()
+    {
+        var manager = Scenes.Training(false);
+        var agent = manager.Player.GetComponent<PlayerAgent>();
+        var rewards = Rewards(() =>
+        {
+            Steps(1);
+            manager.Target.localPosition = new Vector3(16f, 1f, 0f);
+            manager.playerAgent.localPosition = new Vector3(0f, 1f, 0f);
+            Steps(1491);
+            manager.playerAgent.localPosition = manager.Target.localPosition;
+            Steps(40);
+        });
+
+        Assert.Equal(1, agent.CompletedEpisodes);
+        Assert.InRange(Assert.Single(rewards), 0.5f, 1f);
+    }
+
     static void UntilEpisode(Agent agent, int episodes)
     {
         for (int frame = 0; frame < 100 && agent.CompletedEpisodes < episodes; frame++) Engine.Step();

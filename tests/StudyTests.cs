@@ -59,6 +59,34 @@ public class StudyTests : SceneTest
         Assert.True(File.ReadAllLines(files[1]).Length > 20);
     }
 
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void AGoalReachedJustBeforeTheTimeLimitEndsItsTrialOnceAndTheNextTrialRunsInOneFile(bool ai)
+    {
+        Transform player, goal;
+        if (ai)
+        {
+            var manager = Scenes.AIStudy();
+            (player, goal) = (manager.playerAgent, manager.Target);
+        }
+        else
+        {
+            var manager = Scenes.Study(false);
+            Steps(1);
+            manager.participantidfield.text = "3";
+            manager.OnStartGameClicked();
+            (player, goal) = (manager.playerAgent, manager.Target);
+        }
+        Steps(1492);
+        player.localPosition = goal.localPosition;
+        Steps(40);
+
+        var files = Directory.GetFiles(Csv);
+        Assert.Equal(2, files.Length);
+        Assert.All(files, file => Assert.Single(File.ReadLines(file), line => line.StartsWith("P1xpos,")));
+    }
+
     /// <summary>The file name less its time stamp: participant, round, trial, start, goal and layout.</summary>
     static string Condition(string file) => string.Join("_", Path.GetFileName(file).Split('_').SkipLast(2));
 
