@@ -51,10 +51,9 @@ public class GameManager : MonoBehaviour
     {
         time += Time.deltaTime;
 		
-		// Once the timer passes 30 seconds it restarts and one lost episode is started.
+		// Once the timer passes 30 seconds one lost episode is started.
 		if (time >30f & !isGameOver)
 		{
-			time = 0f;
 			StartCoroutine(RunGameOverSequnce(false));
 			
 		}
