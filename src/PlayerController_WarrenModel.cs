@@ -45,7 +45,7 @@ public class PlayerController_WarrenModel : MonoBehaviour
 
         Vector3 difference = targetObject.position - tr.position;
         // Angle in radians from the heading to the target, signed about the up axis.
-        float targetAngle = 0.017453292f*Vector3.SignedAngle(difference,transform.forward,Vector3.up);
+        float targetAngle = Mathf.Deg2Rad*Vector3.SignedAngle(difference,transform.forward,Vector3.up);
 
         
         float obsSum = 0f;
@@ -56,7 +56,7 @@ public class PlayerController_WarrenModel : MonoBehaviour
         for (int i=0; i<trObstacles.Length; i++)
         {
             obsdifference = trObstacles[i].position - tr.position; 
-            obstacleAngle= 0.017453292f * Vector3.SignedAngle(obsdifference, transform.forward, Vector3.up);
+            obstacleAngle= Mathf.Deg2Rad * Vector3.SignedAngle(obsdifference, transform.forward, Vector3.up);
 
             // Repulsion falls off with both angle and distance: exp(-6.5*|angle|) and
             // exp(-0.4*distance).
@@ -76,7 +76,7 @@ public class PlayerController_WarrenModel : MonoBehaviour
         aDx = ADx * Time.fixedDeltaTime;
 
         // Converts radians to degrees for Rotate.
-        transform.Rotate(Vector3.up * (aDx*57.29578f));
+        transform.Rotate(Vector3.up * (aDx*Mathf.Rad2Deg));
 
         transform.localPosition += transform.forward * movementSpeed * Time.fixedDeltaTime;
 

@@ -62,6 +62,9 @@ namespace UnityEngine
 
     public static class Mathf
     {
+        public const float Deg2Rad = MathF.PI / 180f;
+        public const float Rad2Deg = 1f / Deg2Rad;
+
         public static float Atan2(float y, float x) => MathF.Atan2(y, x);
         public static float Exp(float power) => MathF.Exp(power);
         public static float Abs(float f) => MathF.Abs(f);
