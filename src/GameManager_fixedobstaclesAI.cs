@@ -219,7 +219,7 @@ public class GameManager_fixedobstaclesAI : MonoBehaviour
 
     public void ResetGame()
     {
-        ((Behaviour)Player.GetComponent<PlayerAgent>()).enabled = true;
+        Player.GetComponent<PlayerAgent>().enabled = true;
         Player.SetActive(true);
         // Set before the round check so that an ended session can switch it back off below.
         recordDataOn = true;
@@ -237,7 +237,7 @@ public class GameManager_fixedobstaclesAI : MonoBehaviour
         // placed below.
         if (roundNumber > maxRounds)
         {
-            ((Behaviour)Player.GetComponent<PlayerAgent>()).enabled = false;
+            Player.GetComponent<PlayerAgent>().enabled = false;
             recordDataOn = false;
             StartCoroutine(quitgame());
         }
