@@ -17,9 +17,9 @@ public class PlayerAgent : Agent
     private float movementSpeed = 10f;
     private float rotationSpeed = 50f;
     public float dist;
-    private EnvironmentParameters lesson;
-    private bool flag1 = true;
-    private bool flag2 = false;
+    private EnvironmentParameters environmentParameters;
+    private bool awaitingLesson1 = true;
+    private bool awaitingLesson2 = false;
 
 
     // Start is called before the first frame update
@@ -35,22 +35,22 @@ public class PlayerAgent : Agent
     /// </summary>
     public override void OnEpisodeBegin()
     {
-        lesson = Academy.Instance.EnvironmentParameters;
-        float Lesson = lesson.GetWithDefault("lesson", 0f);
+        environmentParameters = Academy.Instance.EnvironmentParameters;
+        float lesson = environmentParameters.GetWithDefault("lesson", 0f);
 
 
         // The flags make each lesson change act only on the first episode that sees it.
-        if (Lesson >= 1 & flag1)
+        if (lesson >= 1 & awaitingLesson1)
         {
-            flag1 = false;
-            flag2 = true;
+            awaitingLesson1 = false;
+            awaitingLesson2 = true;
             return;
         }
 
-        if (Lesson == 2 & flag2)
+        if (lesson == 2 & awaitingLesson2)
         {
             gameManager.islesson2 = true;
-            flag2 = false;
+            awaitingLesson2 = false;
         }
 
     }

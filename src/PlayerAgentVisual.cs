@@ -16,9 +16,9 @@ public class PlayerAgentVisual : Agent
     public GameObject targetObject;
     private float movementSpeed = 10f;
     private float rotationSpeed = 50f;
-    private EnvironmentParameters lesson;
-    private bool flag1 = true;
-    private bool flag2 = false;
+    private EnvironmentParameters environmentParameters;
+    private bool awaitingLesson1 = true;
+    private bool awaitingLesson2 = false;
     public GameObject newtarget1;
     public GameObject newtarget2;
     public GameObject newtarget3;
@@ -45,27 +45,27 @@ public class PlayerAgentVisual : Agent
 
     public override void OnEpisodeBegin()
     {
-        lesson = Academy.Instance.EnvironmentParameters;
-        float Lesson = lesson.GetWithDefault("lesson", 0f);
+        environmentParameters = Academy.Instance.EnvironmentParameters;
+        float lesson = environmentParameters.GetWithDefault("lesson", 0f);
 
 
         // On the first episode at lesson 1 or above the four extra targets are shown, and that
         // episode skips the lesson 2 check.
-        if (Lesson >= 1 & flag1)
+        if (lesson >= 1 & awaitingLesson1)
         {
             newtarget1.SetActive(true);
             newtarget2.SetActive(true);
             newtarget3.SetActive(true);
             newtarget4.SetActive(true);
-            flag1 = false;
-            flag2 = true;
+            awaitingLesson1 = false;
+            awaitingLesson2 = true;
             return;
         }
 
-        if (Lesson == 2 & flag2)
+        if (lesson == 2 & awaitingLesson2)
         {
             gameManager.islesson2 = true;
-            flag2 = false;
+            awaitingLesson2 = false;
         }
 
     }
