@@ -76,7 +76,6 @@ public class PlayerAgentVisual : Agent
 
     public override void OnActionReceived(float[] vectorAction)
     {
-        float tAngle = Mathf.Atan2(tr.forward.z, tr.forward.x);
         Vector3 difference = targetObject.transform.localPosition - tr.localPosition;
         Vector2 pos = new Vector2(difference.x, difference.z);
         float distanceToTarget = pos.magnitude;
